@@ -71,9 +71,7 @@ public class WorkOrderListComponent : IComponent
     private static string DownHours(string value)
     {
         if (string.IsNullOrWhiteSpace(value)) return "";
-        // Only the literal strings "0", "0.0" and "0.00" are blanked; other zero spellings such as
-        // "0.000" or "00" still print as given.
-        return value == "0" || value == "0.0" || value == "0.00" ? "" : value;
+        return decimal.TryParse(value, out var hours) && hours == 0 ? "" : value;
     }
 
     private static IContainer HeaderCell(IContainer container) =>
