@@ -71,8 +71,11 @@ public class Container : Element, IContainer {
     }
 
     private Element? With(Element? child) {
-        if (child == null || child == Child) {
-            return child == null ? null : this;
+        if (child == null) {
+            return null;
+        }
+        if (child == Child) {
+            return this;
         }
         var copy = (Container)Copy();
         copy.Child = child;
