@@ -281,16 +281,17 @@ public class TextDescriptor : Element {
             foreach (Match match in Regex.Matches(text, @"\S+\s*|\s+")) {
                 var word = match.Value;
                 while (true) {
-                    if (x > 0 && x + Canvas.Width(word.TrimEnd(), font) > width + 0.01f) {
+                    var visible = Canvas.Width(word.TrimEnd(), font);
+                    if (x > 0 && x + visible > width + 0.01f) {
                         _lines.Add(new(new()) { Height = height });
                         x = 0;
                     }
                     var take = word.Length;
-                    while (take > 1 && Canvas.Width(word[..take].TrimEnd(), font) > width + 0.01f) {
-                        take--;
+                    while (take > 1 && visible > width + 0.01f) {
+                        visible = Canvas.Width(word[..--take].TrimEnd(), font);
                     }
                     _lines[^1].Pieces.Add((word[..take], font, color, x));
-                    widest = Math.Max(widest, x + Canvas.Width(word[..take].TrimEnd(), font));
+                    widest = Math.Max(widest, x + visible);
                     x += Canvas.Width(word[..take], font);
                     if (take == word.Length) {
                         break;
