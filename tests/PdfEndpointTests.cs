@@ -52,7 +52,7 @@ public class PdfEndpointTests : IClassFixture<WebApplicationFactory<Program>> {
                 sections[answer.Section] = sectionId = Insert("INSERT INTO FORMS.FormSections (FormId, SortOrder, SectionName, SectionTitle) VALUES (@p0, @p1, @p2, @p3)",
                     formId, sections.Count, answer.Section, "Item");
             }
-            var questionId = Insert("INSERT INTO FORMS.FormQuestions (SectionId, SortOrder, QuestionText) VALUES (@p0, @p1, @p2)", sectionId, 1, answer.Question);
+            var questionId = Insert("INSERT INTO FORMS.FormQuestions (SectionId, SortOrder, QuestionText) VALUES (@p0, @p1, @p2)", sectionId, Array.IndexOf(answers, answer), answer.Question);
             Insert("INSERT INTO FORMS.FormAnswers (FormInstanceId, QuestionId, Acceptable, Defective, NA) VALUES (@p0, @p1, @p2, @p3, @p4)",
                 instanceId, questionId, answer.Acceptable, answer.Defective, answer.NA);
         }
