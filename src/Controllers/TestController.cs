@@ -17,7 +17,7 @@ namespace MES.Framework.API.Controllers {
             });
 
             var users = response.Tables?.First();
-
+            var fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
 
             QuestPDF.Fluent.Document.Create(container => {
                 container.Page(page => {
@@ -45,7 +45,7 @@ namespace MES.Framework.API.Controllers {
                                         .MinHeight(50)
                                         .AlignCenter()
                                         .AlignMiddle();
-                                    }).Text(users.Rows[i].ContainsKey("UserName") ? users.Rows[i]["UserName"].ToString(): "");
+                                    }).Text(users.Rows[i].ContainsKey("UserName") ? users.Rows[i]["UserName"]?.ToString() ?? "" : "");
                                     table.Cell().Row((uint)i+1).Column(2).Element(container => {
                                         return container.Border(1)
                                         .Background("#eeeeee")
@@ -54,7 +54,7 @@ namespace MES.Framework.API.Controllers {
                                         .MinHeight(50)
                                         .AlignCenter()
                                         .AlignMiddle();
-                                    }).Text(users.Rows[i].ContainsKey("FirstName") ? users.Rows[i]["FirstName"].ToString() : "");
+                                    }).Text(users.Rows[i].ContainsKey("FirstName") ? users.Rows[i]["FirstName"]?.ToString() ?? "" : "");
                                 }
                             });
                         });
@@ -67,10 +67,10 @@ namespace MES.Framework.API.Controllers {
                         });
                 });
             })
-            .GeneratePdf("hello.pdf");
+            .GeneratePdf(fileName);
 
             MemoryStream memoryStream = new MemoryStream();
-            using (FileStream fileStream = new FileStream("hello.pdf", FileMode.Open)) {
+            using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose)) {
                 await fileStream.CopyToAsync(memoryStream);
             }
             memoryStream.Position = 0;
