@@ -24,7 +24,7 @@ namespace MES.Framework.API.Controllers
         }
 
         [HttpGet("pdf/{formInstanceId}")]
-        public async Task<IActionResult> cranes(int formInstanceId)
+        public async Task<IActionResult> FormInstancePdf(int formInstanceId)
         {
             ExecuteResponse getFormInstanceExecute = _executionService.ExecuteWithoutUser(
                 new ExecuteRequest()
@@ -46,12 +46,12 @@ namespace MES.Framework.API.Controllers
 
             if (getFormInstanceExecute.Tables != null && getFormInstanceExecute.Tables.Count > 0)
             {
-                var rows = getFormInstanceExecute.Tables.First();
-                var rows2 = getFormInstanceExecute.Tables[1];
+                var questionTable = getFormInstanceExecute.Tables.First();
+                var optionTable = getFormInstanceExecute.Tables[1];
 
-                if (rows2 != null)
+                if (optionTable != null)
                 {
-                    foreach (var row in rows2.Rows)
+                    foreach (var row in optionTable.Rows)
                     {
                         if (row != null)
                         {
@@ -62,9 +62,9 @@ namespace MES.Framework.API.Controllers
                     }
                 }
 
-                if (rows != null)
+                if (questionTable != null)
                 {
-                    foreach (var row in rows.Rows)
+                    foreach (var row in questionTable.Rows)
                     {
                         if (row != null)
                         {
