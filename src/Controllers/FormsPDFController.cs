@@ -226,7 +226,7 @@ namespace MES.Framework.API.Controllers
 
                                 x.Item().Table(table =>
                                 {
-                                    // === (1) FIRST TABLE: Column Definitions ===
+                                    // Column definitions
                                     table.ColumnsDefinition(columns =>
                                     {
                                         if (layout == "T")
@@ -246,7 +246,7 @@ namespace MES.Framework.API.Controllers
                                         }
                                     });
 
-                                    // === (2) FIRST TABLE: Header Rows ===
+                                    // Header rows
                                     table.Header(header =>
                                     {
                                         if (layout == "T")
@@ -269,7 +269,7 @@ namespace MES.Framework.API.Controllers
                                         }
                                     });
 
-                                    // === (3) FIRST TABLE: Data Rows ===
+                                    // Data rows
                                     uint i = 1;
                                     foreach (var section in sectionGroup)
                                     {
@@ -310,10 +310,9 @@ namespace MES.Framework.API.Controllers
                                 .BorderTop(1).BorderColor("#9e9e9e") // Darker border
                                 .Padding(1);
 
-                            // === (3) FOOTER COLUMN: Text Above Signature Table ===
+                            // Footer column: text with the signature lines
                             x.Item().Padding(5).Column(col =>
                             {
-                                // FIRST FOOTER SECTION
                                 col.Item().AlignLeft().Text("List Attachment : ____________________________________________________________________(J -Hooks, Spreader bars, Magnets etc.)").Bold();
                                 col.Item().Text("");
                                 col.Item().AlignLeft().Text("Certified Operator Signature : __________________________________ Supervisor Signature : ______________________________________").Bold();
