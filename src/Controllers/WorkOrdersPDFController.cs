@@ -3,7 +3,7 @@ using MES.Framework.API.Services;
 using MESF.Core.API.Models;
 using MESF.Core.API.Services;
 using Microsoft.AspNetCore.Mvc;
-using QuestFluentExtensions = QuestPDF.Fluent.GenerateExtensions;
+using QuestPDF.Fluent;
 
 namespace MES.Framework.API.Controllers;
 
@@ -20,7 +20,7 @@ public class WorkOrdersPDFController : Controller {
     public IActionResult Pdf([FromQuery] string ids) {
         var workOrders = GetOrders(ids);
         using var stream = new MemoryStream();
-        QuestFluentExtensions.GeneratePdf(WorkOrderPdfService.Build(workOrders), stream);
+        WorkOrderPdfService.Build(workOrders).GeneratePdf(stream);
       return InlinePdf(stream.ToArray(), workOrders.Count == 1 && !string.IsNullOrWhiteSpace(workOrders[0].WorkOrderName) ? workOrders[0].WorkOrderName : "work-orders");
     }
 
@@ -30,7 +30,7 @@ public class WorkOrdersPDFController : Controller {
         var workOrders = GetOrders(ids);
         using var stream = new MemoryStream();
         var listTitle = string.IsNullOrWhiteSpace(title) ? "Task List" : title;
-        QuestFluentExtensions.GeneratePdf(WorkOrderListPdfService.Build(workOrders, listTitle, GetSectionName(areaId), DateTime.Now.ToString("MM/dd/yyyy")), stream);
+        WorkOrderListPdfService.Build(workOrders, listTitle, GetSectionName(areaId), DateTime.Now.ToString("MM/dd/yyyy")).GeneratePdf(stream);
         return InlinePdf(stream.ToArray(), listTitle, fileName);
     }
     private string GetSectionName(int? areaId) {
