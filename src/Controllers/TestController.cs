@@ -23,7 +23,7 @@ namespace MES.Framework.API.Controllers {
                 container.Page(page => {
                     page.Size(QuestPDF.Helpers.PageSizes.A4);
                     page.Margin(2, QuestPDF.Infrastructure.Unit.Centimetre);
-                    page.PageColor("#ffffff");
+                    page.PageColor(QuestPDF.Helpers.Colors.White);
                     page.DefaultTextStyle(x => x.FontSize(20));
                     page.Header().Text("Users!").SemiBold().FontSize(36).FontColor("#2196f3");
                     page.Content()
